@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Obrotro.MSILogAnalyzer
+namespace Obrotro.MSILogAnalyzer.ErrorTroubleshooting
 {
     /// <summary>
     /// Class to match existing error signatures with list of error and provide resolutions

@@ -293,6 +293,7 @@ namespace Obrotro.MSILogAnalyzer
                 LocalTokens.msireturnedactualerrorcodetoken = ResourceMgr.GetString("MSIReturnedActualErrorCode_text", MsiLogCulture);
                 LocalTokens.msiselectactiontoken = ResourceMgr.GetString("MSISelectAction_text", MsiLogCulture);
                 LocalTokens.msiinstallerrollbacktoken = ResourceMgr.GetString("MSIInstallerRollback_text", MsiLogCulture);
+                LocalTokens.msiexecutingactiontoken = ResourceMgr.GetString("MSIExecutingAction_text", MsiLogCulture);
                 LocalTokens.msicontactvendoractiontoken = ResourceMgr.GetString("MSIContactVendorAction_text", MsiLogCulture);
                 LocalTokens.msiclienttoken = ResourceMgr.GetString("MSIClient_text", MsiLogCulture);
                 LocalTokens.msidebugerrortoken = ResourceMgr.GetString("MSIDebugError_text", MsiLogCulture);

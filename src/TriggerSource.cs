@@ -7,6 +7,7 @@ namespace Obrotro.MSILogAnalyzer
     {
         Standalone,
         MetaInstaller,
-        SmartCheck
+        SmartCheck,
+        LogTool
     }
 }
