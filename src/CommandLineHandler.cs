@@ -60,10 +60,10 @@ namespace Obrotro.MSILogAnalyzer
                 {
                     // The nested vendor folder is tried first, then the product folder, and
                     // finally the given folder itself is used as the log folder.
-                    if (Directory.Exists(inputMetaInstallerLogFolder + "\\Obrotro\\XenDesktop Installer"))
-                        sReferenceFolder = inputMetaInstallerLogFolder + "\\Obrotro\\XenDesktop Installer";
-                    else if (Directory.Exists(inputMetaInstallerLogFolder + "\\XenDesktop Installer"))
-                        sReferenceFolder = inputMetaInstallerLogFolder + "\\XenDesktop Installer";
+                    if (Directory.Exists(Path.Combine(inputMetaInstallerLogFolder, "Obrotro", "XenDesktop Installer")))
+                        sReferenceFolder = Path.Combine(inputMetaInstallerLogFolder, "Obrotro", "XenDesktop Installer");
+                    else if (Directory.Exists(Path.Combine(inputMetaInstallerLogFolder, "XenDesktop Installer")))
+                        sReferenceFolder = Path.Combine(inputMetaInstallerLogFolder, "XenDesktop Installer");
                     else
                         sReferenceFolder = inputMetaInstallerLogFolder;
                 }
@@ -86,7 +86,7 @@ namespace Obrotro.MSILogAnalyzer
                     // pattern is plain digits on every locale.
                     var directories = Directory.GetDirectories(sTempPath, folderCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     if (directories.Length == 0) break;
-                    tempCreatedFolderPath = new DirectoryInfo(directories[0]).FullName + @"\";
+                    tempCreatedFolderPath = new DirectoryInfo(directories[0]).FullName + Path.DirectorySeparatorChar;
                     folderCount++;
                 }
                 //metainstaller folder within creation time folder
@@ -95,16 +95,16 @@ namespace Obrotro.MSILogAnalyzer
                     Console.WriteLine("Checking Obrotro\\Xendesktop Installer under " + tempCreatedFolderPath);
                     // The search pattern contains a subfolder part, so this call looks for the
                     // nested installer folder under the chosen temp folder.
-                    var dirs = Directory.GetDirectories(tempCreatedFolderPath, @"Obrotro\XenDesktop Installer");
+                    var dirs = Directory.GetDirectories(tempCreatedFolderPath, Path.Combine("Obrotro", "XenDesktop Installer"));
                     if (dirs.Length > 0)
                         sReferenceFolder = new DirectoryInfo(dirs[0]).FullName;
                 }
                 else
                 {
                     Console.WriteLine("Checking Obrotro\\Xendesktop Installer under " + sTempPath);
-                    if (Directory.Exists(sTempPath + "\\Obrotro\\XenDesktop Installer"))
+                    if (Directory.Exists(Path.Combine(sTempPath, "Obrotro", "XenDesktop Installer")))
                     {
-                        var dirs = Directory.GetDirectories(sTempPath, @"Obrotro\XenDesktop Installer");
+                        var dirs = Directory.GetDirectories(sTempPath, Path.Combine("Obrotro", "XenDesktop Installer"));
                         if (dirs.Length > 0)
                             sReferenceFolder = new DirectoryInfo(dirs[0]).FullName;
 
@@ -117,7 +117,7 @@ namespace Obrotro.MSILogAnalyzer
             // and control drops to the not-found branch.
             if (Directory.Exists(sReferenceFolder))
             {
-                var xdLogPath = sReferenceFolder + "\\XenDesktop Installation.log";
+                var xdLogPath = Path.Combine(sReferenceFolder, "XenDesktop Installation.log");
                 Console.WriteLine("Checking file exists " + xdLogPath + " ...");
                 if (!File.Exists(xdLogPath))
                 {

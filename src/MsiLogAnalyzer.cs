@@ -1337,12 +1337,12 @@ namespace Obrotro.MSILogAnalyzer
         {
             string msg = input;
             //Create Reports Folder
-            if (!Directory.Exists(@".\Reports"))
+            if (!Directory.Exists(Path.Combine(".", "Reports")))
             {
-                Directory.CreateDirectory(@".\Reports");
+                Directory.CreateDirectory(Path.Combine(".", "Reports"));
             }
             //Write O/p to file
-            File.WriteAllText(@".\Reports\MsiLogAnalyerCheckOutput_" + DateTime.Now.ToString("HHmmss", CultureInfo.InvariantCulture) + ".json", msg.ToString());
+            File.WriteAllText(Path.Combine(".", "Reports", "MsiLogAnalyerCheckOutput_") + DateTime.Now.ToString("HHmmss", CultureInfo.InvariantCulture) + ".json", msg.ToString());
         }
     }
 }

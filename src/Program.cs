@@ -48,7 +48,7 @@ namespace Obrotro.MSILogAnalyzer
                 {
                     try
                     {
-                        SelfUpdateChecker selfUpdateChecker = new SelfUpdateChecker(MLAConstants.MlaSecureUpdateUrl, MsiLogAnalyzer.ToolXmlSchema, CommonUtils.GetAssemblyFileVersion(Assembly.GetEntryAssembly(), ".EXE"));
+                        SelfUpdateChecker selfUpdateChecker = new SelfUpdateChecker(MLAConstants.MlaSecureUpdateUrl, MsiLogAnalyzer.ToolXmlSchema, CommonUtils.GetAssemblyFileVersion(Assembly.GetEntryAssembly(), ".exe"));
                         selfUpdateChecker.CheckForUpdate();
 
                         if (selfUpdateChecker.IsUpdateAvailable)

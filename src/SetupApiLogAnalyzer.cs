@@ -98,9 +98,8 @@ namespace Obrotro.MSILogAnalyzer
                     }
                     else if (File.Exists(args[0]))
                     {
-                        // With a single file argument, searches the folder holding the MSI log,
-                        // everything before its last backslash.
-                        path = MSILogFile.Substring(0, MSILogFile.LastIndexOf("\\", StringComparison.OrdinalIgnoreCase));
+                        // With a single file argument, searches the folder holding the MSI log.
+                        path = Path.GetDirectoryName(MSILogFile);
                     }
                 }
                 // With no usable argument path stays empty and GetFiles throws; the search is

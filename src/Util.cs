@@ -264,20 +264,20 @@ namespace Obrotro.MSILogAnalyzer
                     matchCollection = Regex.Matches(sourceInput, pattern);
                     if (matchCollection.Count >= 1)
                     {
-                        // The loop only ever tests the first match, so in practice it makes one
-                        // pass: a .tmp name leaves the category unchanged, and the name is skipped
-                        // if it is part of the Windows path found above or equals the action name.
+                        // The matches are tested in order: a .tmp name leaves the category
+                        // unchanged, and a name that is part of the Windows path found above or
+                        // equals the action name is skipped for the next one.
                         foreach (Match match in matchCollection)
                         {
                             string temp = match.Value;
-                            if(matchCollection[0].Value.Contains(".tmp"))
+                            if(temp.Contains(".tmp"))
                                 return;
-                            if (String.IsNullOrEmpty(actionPath) || !actionPath.Contains(matchCollection[0].Value))
+                            if (String.IsNullOrEmpty(actionPath) || !actionPath.Contains(temp))
                             {
-                                if(!matchCollection[0].Value.Equals(actionName))
+                                if(!temp.Equals(actionName))
                                 {
                                     category = ObjectCategory.File;
-                                    actionObj = matchCollection[0].Value;
+                                    actionObj = temp;
                                     return;
                                 }
                             }
@@ -480,7 +480,7 @@ namespace Obrotro.MSILogAnalyzer
         public static void ProcessXDMILog(string MILogDirectory,out string MSILogFile)
         {
             string failingBinary = "";
-            string MIlogFileName = MILogDirectory + @"\XenDesktop Installation.log";
+            string MIlogFileName = Path.Combine(MILogDirectory, "XenDesktop Installation.log");
             MSILogFile = "";
             PrintInfo("Processing file " + MIlogFileName + " ...", "", ConsoleColor.Green, ConsoleColor.Black);
             List<string> retsult = new List<string>();
@@ -649,14 +649,14 @@ namespace Obrotro.MSILogAnalyzer
                 // The log name is looked for first directly in the log directory and then in its
                 // "MSI Log Files" subfolder; on success MSILogFile becomes the full path, and when
                 // neither exists it stays the bare name.
-                if (File.Exists(MILogDirectory + "\\" + MSILogFile))
+                if (File.Exists(Path.Combine(MILogDirectory, MSILogFile)))
                 {
-                    MSILogFile = MILogDirectory + "\\" + MSILogFile;
+                    MSILogFile = Path.Combine(MILogDirectory, MSILogFile);
                     return;
                 }
-                else if (Directory.Exists(MILogDirectory + @"\MSI Log Files") && File.Exists(MILogDirectory + @"\MSI Log Files\" + MSILogFile))
+                else if (Directory.Exists(Path.Combine(MILogDirectory, "MSI Log Files")) && File.Exists(Path.Combine(MILogDirectory, "MSI Log Files", MSILogFile)))
                 {
-                    MSILogFile = MILogDirectory + @"\MSI Log Files\" + MSILogFile;
+                    MSILogFile = Path.Combine(MILogDirectory, "MSI Log Files", MSILogFile);
                     return ;
                 }
                 PrintInfo("MSI log file " + MSILogFile + " not found. Exiting...", "", ConsoleColor.Red, ConsoleColor.Yellow);                
