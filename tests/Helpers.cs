@@ -63,7 +63,12 @@ namespace Obrotro.MSILogAnalyzer.Tests
         /// </summary>
         public static RunResult Run(string[] args, string programDir = null, string tempDir = null, string input = "")
         {
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(programDir ?? Paths.ProgramDir, "CyreNia.exe") + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            return Mono(Path.Combine(programDir ?? Paths.ProgramDir, "CyreNia.exe"), args, tempDir, input);
+        }
+
+        public static RunResult Mono(string exe, string[] args, string tempDir = null, string input = "")
+        {
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -96,6 +101,28 @@ namespace Obrotro.MSILogAnalyzer.Tests
             string config = Path.Combine(folder, "CyreNia.exe.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8471", "127.0.0.1:" + port));
             return folder;
+        }
+    }
+
+    internal static class ConsoleOutput
+    {
+        /// <summary>
+        /// What the action writes to the console.
+        /// </summary>
+        public static string Of(Action action)
+        {
+            var console = new StringWriter();
+            TextWriter previous = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+            return console.ToString();
         }
     }
 
