@@ -51,10 +51,11 @@ namespace Obrotro.MSILogAnalyzer
             else if (MetainstallerLogFolderCheck)
             {
                 string inputMetaInstallerLogFolder = GetArgValue("-metainstallerlogfolder");
-                // Leading and trailing backslashes are trimmed so that appending "\\Obrotro\\..."
-                // does not produce a doubled separator.
+                // Trailing backslashes are trimmed so that appending "\\Obrotro\\..." does not
+                // produce a doubled separator; leading ones stay, as they start a network share path.
+                // An option given with no value stays null and is reported as not found below.
                 char[] trimDelimiter = { '\\' };
-                inputMetaInstallerLogFolder = inputMetaInstallerLogFolder.Trim(trimDelimiter);
+                inputMetaInstallerLogFolder = inputMetaInstallerLogFolder?.TrimEnd(trimDelimiter);
 
                 if (Directory.Exists(inputMetaInstallerLogFolder))
                 {

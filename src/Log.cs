@@ -142,14 +142,16 @@ namespace Obrotro.MSILogAnalyzer
             }
             set
             {
-                // The setter changes the sinks list without taking lockObject, so assigning while
-                // another thread traces can break the foreach in the trace functions.
-                if (fixedLogSink != null)
+                // The sinks list is changed under lockObject, as the trace functions read it there.
+                lock (lockObject)
                 {
-                    sinks.Remove(fixedLogSink);
+                    if (fixedLogSink != null)
+                    {
+                        sinks.Remove(fixedLogSink);
+                    }
+                    fixedLogSink = value;
+                    sinks.Add(fixedLogSink);
                 }
-                fixedLogSink = value;
-                sinks.Add(fixedLogSink);
             }
         }
 
@@ -283,22 +285,25 @@ namespace Obrotro.MSILogAnalyzer
 
         public static void TraceException(Exception e)
         {
-            // Exceptions skip Trace, so they are neither formatted nor serialized by lockObject.
-            if (Initialised)
+            // Exceptions skip Trace, so they are not formatted, but they are serialized by lockObject.
+            lock (lockObject)
             {
-                foreach (ILogSink sink in sinks)
+                if (Initialised)
                 {
-                    try
+                    foreach (ILogSink sink in sinks)
                     {
-                        sink.TraceException(e, baseSourceModule);
+                        try
+                        {
+                            sink.TraceException(e, baseSourceModule);
+                        }
+                        catch (Exception)
+                        { }
                     }
-                    catch (Exception)
-                    { }
                 }
-            }
-            else
-            {
-                _pendingLogMessages.Add(new LogMessage() { IsException = true, Exception = e });
+                else
+                {
+                    _pendingLogMessages.Add(new LogMessage() { IsException = true, Exception = e });
+                }
             }
         }
 
@@ -522,8 +527,7 @@ namespace Obrotro.MSILogAnalyzer
                     }
                     else
                     {
-                        // The pending list is touched only under lockObject here, but
-                        // TraceException adds to it without that lock.
+                        // The pending list is touched only under lockObject.
                         _pendingLogMessages.Add(new LogMessage() { IsException = false, TracingMethod = traceFunction, OutputMessage = processedMessage });
                     }
                 }

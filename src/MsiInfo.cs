@@ -163,8 +163,7 @@ namespace Obrotro.MSILogAnalyzer
 
 		/// <summary>
 		/// Here the product language comes only from which localized marker appears, not from the
-		/// number. The Portuguese test checks "Versão do Produto", which differs from the marker
-		/// used elsewhere.
+		/// number.
 		/// </summary>
 		public Int32 FindMsiProductLanguageId(string input)
         {
@@ -188,7 +187,7 @@ namespace Obrotro.MSILogAnalyzer
             {
 				MsiProductLanguageId = 1034;
 			}
-            else if (input.Contains("Versão do Produto"))
+            else if (input.Contains("Idioma do Produto"))
             {
 				MsiProductLanguageId = 1046;
 			}

@@ -323,12 +323,11 @@ namespace Obrotro.MSILogAnalyzer
             }
 
             // Uses the last "LangId=" in the log and reads up to the next comma. Example:
-            // "LangId=1041," gives "1041". If no "LangId=" is present, startIndex is -1 and the
-            // IndexOf call throws.
+            // "LangId=1041," gives "1041". Without a "LangId=" or a comma after it the LangId is empty.
             int startIndex = fullContent.LastIndexOf("LangId=", StringComparison.OrdinalIgnoreCase);
-            int endIndex = fullContent.IndexOf(',', startIndex);
+            int endIndex = startIndex < 0 ? -1 : fullContent.IndexOf(',', startIndex);
             // The 7 skipped characters are the length of "LangId=".
-            string langId = fullContent.Substring(startIndex + 7, endIndex - startIndex - 7);
+            string langId = endIndex < 0 ? "" : fullContent.Substring(startIndex + 7, endIndex - startIndex - 7);
             // A LangId that is empty, not numeric or not in the list below leaves the English
             // culture in place.
             int langInt = 1033;
@@ -504,7 +503,7 @@ namespace Obrotro.MSILogAnalyzer
                 // LoadResources just set when the log text shows a different language.
                 UpdateResources(fullContent);
                 //find out Failing Action, Operation Category and Operation Specific Data
-                var fileStream = new StreamReader(msiLogFile);
+                var fileStream = new StringReader(fullContent);
                 bool UnfinishedCustomActionSchedule = false;
                 var tmpUnknownMsgs = new List<string>();
                 var tmpMsisMsgs = new List<string>();
@@ -764,10 +763,9 @@ namespace Obrotro.MSILogAnalyzer
 
                             string timeStampToken = Util.FindToken(line, ") [", "]:");
                             MsiErrorInfoInstance.ActionStartTime = DateTime.Parse(timeStampToken.Substring(0, timeStampToken.LastIndexOf(":", StringComparison.CurrentCulture)), CultureInfo.CurrentCulture);
-                            // List.Contains checks for a whole element equal to the token, not a
-                            // substring. The messages are copied to the tmp lists only when an
-                            // element is exactly " ERROR " or the error token.
-                            if (MsiErrorInfoInstance.UnknownMessages.Contains(" ERROR ") || MsiErrorInfoInstance.UnknownMessages.Contains(LocalTokens.msierrortoken))
+                            // The messages are copied to the tmp lists only when one of them holds
+                            // " ERROR " or the error token.
+                            if (MsiErrorInfoInstance.UnknownMessages.Exists(m => m.Contains(" ERROR ") || m.ToUpper(CultureInfo.CurrentCulture).Contains(LocalTokens.msierrortoken)))
                             {
                                 tmpMsisMsgs = new List<string>(MsiErrorInfoInstance.MsisMessages);
                                 tmpUnknownMsgs = new List<string>(MsiErrorInfoInstance.UnknownMessages);
@@ -1017,6 +1015,11 @@ namespace Obrotro.MSILogAnalyzer
                             MsiErrorInfoInstance.ErrorCode = MsiInfoInstance.MainEngineReturnCode;
                         }
                     }
+                    // The same fallback when there are no unknown messages at all.
+                    if (string.IsNullOrEmpty(MsiErrorInfoInstance.ErrorCode))
+                    {
+                        MsiErrorInfoInstance.ErrorCode = MsiInfoInstance.MainEngineReturnCode;
+                    }
                     if (MsiErrorInfoInstance.Operation != null)
                     {
                         if (actions.ContainsKey(MsiErrorInfoInstance.Operation))
@@ -1058,14 +1061,14 @@ namespace Obrotro.MSILogAnalyzer
                         // k already points one past msg, so the stack trace is collected from the
                         // following messages, joined with ';' and cut after the first word of each
                         // line. It stops at an end-of-inner-exception line or a "---" marker.
-                        if (MsiErrorInfoInstance.ActionObjectCategory == ObjectCategory.StackTrace)
+                        if (MsiErrorInfoInstance.ActionObjectCategory == ObjectCategory.StackTrace && k < MsiErrorInfoInstance.UnknownMessages.Count)
                         {
                             line = MsiErrorInfoInstance.UnknownMessages[k].Trim();
-                            while (!line.Contains("End of inner exception stack trace") && !line.Substring(0, 3).Contains("---"))
+                            while (!line.Contains("End of inner exception stack trace") && !line.StartsWith("---", StringComparison.Ordinal))
                             {
-                                if (!line.Substring(line.Length - 3, 3).Contains("---"))
+                                if (!line.EndsWith("---", StringComparison.Ordinal))
                                 {
-                                    MsiErrorInfoInstance.ActionObjectInfo += ";" + line.Substring(line.IndexOf(" ", 1, StringComparison.CurrentCulture) + 1);
+                                    MsiErrorInfoInstance.ActionObjectInfo += ";" + line.Substring(line.IndexOf(" ", Math.Min(1, line.Length), StringComparison.CurrentCulture) + 1);
                                     if (k + 1 < MsiErrorInfoInstance.UnknownMessages.Count)
                                     {
                                         line = MsiErrorInfoInstance.UnknownMessages[k + 1].Trim();

@@ -21,7 +21,7 @@ namespace Obrotro.MSILogAnalyzer
         static void Main(string[] args)
         {
             // ret only ever moves from Success to a failure code, and the last failure recorded
-            // wins; it becomes the process exit code when the upload block runs.
+            // wins; it becomes the process exit code.
             AnalysisResult ret = AnalysisResult.Success;
             string jsonString = "";
             CommandLineHandler cmdLineArgs = new CommandLineHandler();
@@ -191,15 +191,16 @@ namespace Obrotro.MSILogAnalyzer
                                 // "mLog_143005.txt", so two runs in the same second share a name
                                 // and File.Create overwrites the earlier file.
                                 string fileName = System.IO.Path.GetTempPath() + "mLog_" + DateTime.Now.ToString("HHmmss", CultureInfo.InvariantCulture) + ".txt";
-                                FileStream fs = System.IO.File.Create(fileName);
-                                Console.WriteLine("Troubleshooting info saved to file " + fileName);
-                                Util.PrintAnalysisToFile(fs, msiInfoObj, msiErrorInfoObj);
-                                // If PrintAnalysisToFile throws, these lines are skipped and the
-                                // stream stays open until it is finalized.
-                                if (fs != null)
+                                // The using block closes the stream also when PrintAnalysisToFile throws.
+                                using (FileStream fs = System.IO.File.Create(fileName))
                                 {
-                                    fs.Flush();
-                                    fs.Close();
+                                    Console.WriteLine("Troubleshooting info saved to file " + fileName);
+                                    Util.PrintAnalysisToFile(fs, msiInfoObj, msiErrorInfoObj);
+                                    if (fs != null)
+                                    {
+                                        fs.Flush();
+                                        fs.Close();
+                                    }
                                 }
                             }
                             catch (Exception e)
@@ -218,7 +219,7 @@ namespace Obrotro.MSILogAnalyzer
                 troubleshootDataBundle.MsiActionInfo = "Ret:" + ret.ToString() + ";Exc:" + e.Message + "," + e.StackTrace;
             }
             // Exit happens only inside this block; when no upload is requested or enabled, Main
-            // returns normally, the footer is not shown and the exit code is 0 whatever ret holds.
+            // returns normally without the footer, with ret set as the exit code below.
             if (cmdLineArgs.UploadToCIS || RegSettings.GetSendExperienceMetrics() == 1)
             {
                 Console.WriteLine();
@@ -261,6 +262,7 @@ namespace Obrotro.MSILogAnalyzer
                 CommandLineHandler.DisplayFooter();
                 Environment.Exit((int)ret);
             }
+            Environment.ExitCode = (int)ret;
         }
 
         #region Util Methods
@@ -308,10 +310,7 @@ namespace Obrotro.MSILogAnalyzer
             {
                 if (Directory.Exists(args[0]))
                 {
-                    // This probe joins args[0] and "Obrotro" with no separator while the
-                    // assignment inserts one, so it only matches when the argument already ends
-                    // with a backslash.
-                    if (Directory.Exists(args[0] + "Obrotro\\XenDesktop Installer"))
+                    if (Directory.Exists(args[0] + "\\Obrotro\\XenDesktop Installer"))
                     {
                         xdFolder = args[0] + "\\Obrotro\\XenDesktop Installer";
                     }

@@ -31,9 +31,9 @@ namespace Obrotro.MSILogAnalyzer
         /// </summary>
         public List<List<string>> FindFailingSectionMessages(string driverName, string actionStartDateTimeStr)
         {
-            // If the start time fails to parse it stays DateTime.MinValue, and only its time of
-            // day is compared, so a run crossing midnight is cut off early.
-            DateTime.TryParse(actionStartDateTimeStr,  out DateTime actionStartDateTime);
+            // The start time is read with the invariant culture it is written in; if it fails to
+            // parse it stays DateTime.MinValue, so no section counts as older.
+            DateTime.TryParse(actionStartDateTimeStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime actionStartDateTime);
             List<string> blockMessages = new List<string> { };
             using (StreamReader sr = new StreamReader(setupapiFile))
             {
@@ -55,7 +55,7 @@ namespace Obrotro.MSILogAnalyzer
                             // Sections that ended before the install action began are older than
                             // the failure; since lines run newest-first, every earlier one is
                             // older too, so the scan stops.
-                            if (!String.IsNullOrEmpty(actionStartDateTimeStr) && TimeSpan.Compare(endTime.TimeOfDay, actionStartDateTime.TimeOfDay) < 0)
+                            if (!String.IsNullOrEmpty(actionStartDateTimeStr) && DateTime.Compare(endTime, actionStartDateTime) < 0)
                             {
                                 break;
                             }
@@ -102,9 +102,9 @@ namespace Obrotro.MSILogAnalyzer
                         path = Path.GetDirectoryName(MSILogFile);
                     }
                 }
-                // With no usable argument path stays empty and GetFiles throws; the search is
-                // recursive and takes the first match found.
-                string[] setupFiles = Directory.GetFiles(path, "setupapi.dev.*", SearchOption.AllDirectories);
+                // With no usable argument path stays empty and the system log is tried; the search
+                // is recursive and takes the first match found.
+                string[] setupFiles = string.IsNullOrEmpty(path) ? new string[0] : Directory.GetFiles(path, "setupapi.dev.*", SearchOption.AllDirectories);
                 string foundSetupApiFile = "";
                 if (setupFiles.Length > 0)
                 {
@@ -118,7 +118,7 @@ namespace Obrotro.MSILogAnalyzer
                     Console.WriteLine("Analyzing setup api log " + foundSetupApiFile);
                     setupapiFile = foundSetupApiFile;
                 }
-                if (!string.IsNullOrEmpty(setupapiFile))
+                if (File.Exists(setupapiFile))
                 {
                     setupResult = AnalyzeSetupApi(driverInput, eInfo.ActionStartTime.ToString(CultureInfo.InvariantCulture));
                     if (setupResult != null && setupResult.Count > 0)
@@ -187,7 +187,7 @@ namespace Obrotro.MSILogAnalyzer
                         int colon = line.IndexOf(":", line.IndexOf("{", StringComparison.OrdinalIgnoreCase), StringComparison.OrdinalIgnoreCase);
                         // A colon before "exit" ends the name; otherwise the name runs up to
                         // "exit".
-                        if (colon < execIdx)
+                        if (colon >= 0 && colon < execIdx)
                         {
                             blockName = line.Substring(line.IndexOf("{", StringComparison.OrdinalIgnoreCase) + 1, colon - line.IndexOf("{", StringComparison.OrdinalIgnoreCase) - 1).Trim();
                         }

@@ -433,7 +433,7 @@ namespace Obrotro.MSILogAnalyzer
                     PrintInfo(info, "", ConsoleColor.Yellow, ConsoleColor.Black);
                     
                 }                
-                else if (String.IsNullOrEmpty(exit_code) && info.Contains("! ") || info.Contains("!!!"))
+                else if (String.IsNullOrEmpty(exit_code) && (info.Contains("! ") || info.Contains("!!!")))
                 {
                     exit_code = FindErrorCode(info);
                     PrintInfo(info, "", ConsoleColor.Red, ConsoleColor.Black);

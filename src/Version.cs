@@ -53,12 +53,12 @@ namespace Obrotro.MSILogAnalyzer
         }
 
         /// <summary>
-        /// The hash uses every field, so versions that the wildcard treats as equal can hash
-        /// differently. This comparer is unsuitable as a dictionary key comparer.
+        /// The hash uses only Major and Minor, since an omitted Build or Revision matches any value,
+        /// so versions that Equals treats as equal hash alike.
         /// </summary>
         public int GetHashCode(Version version)
         {
-            return version.GetHashCode();
+            return version.Major ^ (version.Minor << 16);
         }
 
         #endregion
@@ -112,8 +112,7 @@ namespace Obrotro.MSILogAnalyzer
                 return versionStr;
             }
 
-            // Captures[0] is the whole match including surrounding whitespace, not group 1. Padded
-            // input therefore comes back still padded, and new Version trims it later.
+            // Group 1 holds the version without the surrounding whitespace.
             Regex rx = new Regex(@"^\s*([0-9]+(?:\.[0-9]+){1,3})\s*$");
             MatchCollection mc = rx.Matches(versionStr);
             if (mc.Count == 1)
@@ -121,7 +120,7 @@ namespace Obrotro.MSILogAnalyzer
                 Match m = mc[0];
                 if (m.Success && m.Captures.Count == 1)
                 {
-                    return m.Captures[0].Value;
+                    return m.Groups[1].Value;
                 }
             }
 

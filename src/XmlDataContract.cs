@@ -169,9 +169,8 @@ namespace Obrotro.MSILogAnalyzer
             {
                 try
                 {
-                    // The error code is filled from the error info object's hash code, not from
-                    // the ErrorCode text itself.
-                    dataBundle.MsiErrorCode = MsiLogAnalyzer.MsiErrorInfoInstance.GetHashCode();
+                    // A hex error code is read as hex, a decimal one as decimal; other text throws and gives -1.
+                    dataBundle.MsiErrorCode = MsiLogAnalyzer.MsiErrorInfoInstance.GetErrorCode();
                 }
                 catch
                 {

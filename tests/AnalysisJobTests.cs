@@ -13,7 +13,11 @@ namespace Obrotro.MSILogAnalyzer.Tests
         {
             string log = Paths.CopyLog("vda_1920.log");
             string temp = Paths.NewFolder();
-            RunResult run = Cli.Run(new[] { "-msilogfile", log, "-upload", "no" }, tempDir: temp);
+            RunResult run;
+            using (var standIn = new StandIn("1.0.0.0"))
+            {
+                run = Cli.Run(new[] { "-msilogfile", log, "-upload", "no" }, Cli.WithStandIn(standIn.Port), temp);
+            }
 
             Assert.Equal(0, run.ExitCode);
             foreach (string expected in new[] { "Product Name: Obrotro VDA Monitor Plugin", "Product MSI: VdaMonitorPlugin_x64.msi", "Product Version: 7.15.0.0", "Manufacturer Name: Obrotro Systems, Inc.", "Install Type:  Install", "MSI Return Code: 1603", "Issue Details:", "Failure Error Code: 1920", "Failing Action: StartServices", "Operation: ServiceControl", "ObjectCategory: Service", "ObjectInfo: Obrotro Monitor Plugin", "Recommended Resolution: Refer to https://support.vendor.example/article/CTX229052?CyreNia", "CTX KB Article: CTX209255" })
@@ -78,6 +82,7 @@ namespace Obrotro.MSILogAnalyzer.Tests
             RunResult run = Cli.Run(new[] { "-msilogfile", missing, "-upload", "no" });
             Assert.Contains("The path " + missing + " doesnt exist . Please provide a valid path.", run.Output);
             Assert.DoesNotContain("Product Name", run.Output);
+            Assert.Equal((int)AnalysisResult.FailedInvalidCommandLine, run.ExitCode);
         }
     }
 }

@@ -66,6 +66,7 @@ namespace Obrotro.MSILogAnalyzer.Tests
                 "CustomAction CA_InstallWmiPlugin returned actual error code 1603 (note this may not be 100% accurate if translation happened inside sandbox)", Failed);
             Assert.Equal("0xffffffff", info.ErrorCode);
             Assert.Equal("CTX207617", MsiLogAnalyzer.TroubleshootInfoInstance.KBArticle);
+            Assert.Equal(0xffffffffL, DataParser.Convert().MsiErrorCode);
         }
 
         [Fact]
@@ -101,6 +102,24 @@ namespace Obrotro.MSILogAnalyzer.Tests
                 "Action ended 14:05:20: CA_Foo. Return value 3.",
                 "DEBUG: Error 2826:  Control Line1 on dialog SetupDialog extends beyond the boundaries of the dialog.");
             Assert.Equal("1603", info.ErrorCode);
+        }
+
+        [Fact]
+        public void FailureWithoutReturnValue3OrLangIdKeepsTheProductError()
+        {
+            Assert.Equal("1920", Analyse(Server + "Product: Obrotro ICA -- Error 1920. Service 'Obrotro Monitor Plugin' (MonitorPluginSvc) failed to start.").ErrorCode);
+        }
+
+        [Fact]
+        public void StackTraceIsCollectedFromTheFollowingMessages()
+        {
+            const string Exception = "System.Reflection.TargetInvocationException: Exception has been thrown by the target of an invocation. ---> System.UnauthorizedAccessException: Access to the path is denied.";
+            MsiErrorInfo info = Analyse("Action start 14:03:11: CA_Foo.", "Exception thrown by custom action:", Exception, "Action ended 14:05:20: CA_Foo. Return value 3.");
+            Assert.Equal(ObjectCategory.StackTrace, info.ActionObjectCategory);
+            Assert.Equal("System.UnauthorizedAccessException: Access to the path is denied.", info.ActionObjectInfo);
+
+            info = Analyse("Action start 14:03:11: CA_Foo.", "Exception thrown by custom action:", Exception, "", "   at Obrotro.Setup.CA.Run()", "   --- End of inner exception stack trace ---", "Action ended 14:05:20: CA_Foo. Return value 3.");
+            Assert.Equal("System.UnauthorizedAccessException: Access to the path is denied.;;Obrotro.Setup.CA.Run()", info.ActionObjectInfo);
         }
 
         private static (ObjectCategory, string) Identify(string message, string errorCode, string action = "CA_Foo")

@@ -68,6 +68,10 @@ namespace Obrotro.MSILogAnalyzer.Tests
                 Assert.Contains("Failing Device Operation: Install Device - ROOT\\CTXFOO\\0000", output);
                 Assert.Contains("Failing Device Exit Code: 0x800f0203", output);
             }
+
+            string fallback = ConsoleOutput.Of(() => new SetupApiLogAnalyzer().AnalyzeAndPrint(failure, new string[0], msiLog));
+            Assert.Contains("Analyzing setup api log C:\\Windows\\Inf\\setupapi.dev.log", fallback);
+            Assert.Contains("Couldn't found setupapi.dev.log file.Exiting...", fallback);
         }
 
         [Fact]
@@ -77,6 +81,7 @@ namespace Obrotro.MSILogAnalyzer.Tests
             Assert.False(CtxVersion.Validate("1"));
             Assert.False(CtxVersion.Validate(null));
             Assert.Equal("1.2.3", CtxVersion.ParseVersionString("1.2.3"));
+            Assert.Equal("1.0.3000.1234", CtxVersion.ParseVersionString("   \t1.0.3000.1234\r\n    "));
             Assert.Throws<ArgumentException>(() => CtxVersion.ParseVersionString("1.2.3.4.5"));
             Assert.True(CtxVersion.TryParse("6.3.9600.0", out Version version));
             Assert.Equal(new Version(6, 3, 9600, 0), version);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -38,6 +39,29 @@ namespace Obrotro.MSILogAnalyzer.Tests
             string top = Paths.NewFolder();
             MetainstallerFolder(Path.Combine(top, "Obrotro", "XenDesktop Installer"));
             Assert.Contains("Failure Error Code: 1920", Cli.Run(new[] { top }).Output);
+        }
+
+        [Fact]
+        public void FolderOptionKeepsALeadingShareAndMayHaveNoValue()
+        {
+            string folder = Paths.NewFolder();
+            MetainstallerFolder(Path.Combine(folder, "\\\\share"));
+            var handler = new CommandLineHandler();
+            string previous = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                ConsoleOutput.Of(() => handler.Process(new[] { "-metainstallerlogfolder", "\\\\share\\" }));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = previous;
+            }
+            Assert.EndsWith(MsiLogName, handler.MsiLogFilePath);
+
+            RunResult run = Cli.Run(new[] { "-metainstallerlogfolder", "-upload", "no" });
+            Assert.Contains("XenDesktop Installation.log not found....", run.Output);
+            Assert.Equal((int)AnalysisResult.FailedInvalidCommandLine, run.ExitCode);
         }
 
         [Fact]
