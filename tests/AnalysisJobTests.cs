@@ -4,7 +4,7 @@ using Xunit;
 namespace Obrotro.MSILogAnalyzer.Tests
 {
     /// <summary>
-    /// J1, J4, J7, J8: the built program run on logs.
+    /// The built program run on logs.
     /// </summary>
     public class AnalysisJobTests
     {

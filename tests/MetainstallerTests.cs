@@ -5,7 +5,7 @@ using Xunit;
 namespace Obrotro.MSILogAnalyzer.Tests
 {
     /// <summary>
-    /// J2, J3: the metainstaller log names the failing MSI and its log, which is then analysed.
+    /// The metainstaller log names the failing MSI and its log, which is then analysed.
     /// </summary>
     public class MetainstallerTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Obrotro.MSILogAnalyzer.Tests
 {
     /// <summary>
-    /// J6: the self-update check against the update server stand-in.
+    /// The self-update check against the update server stand-in.
     /// </summary>
     public class UpdateCheckTests
     {

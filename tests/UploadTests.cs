@@ -5,7 +5,7 @@ using Xunit;
 namespace Obrotro.MSILogAnalyzer.Tests
 {
     /// <summary>
-    /// J5: the failure record goes to Insight Services (the stand-in) and the exit code follows.
+    /// The failure record goes to Insight Services (the stand-in) and the exit code follows.
     /// </summary>
     public class UploadTests
     {
