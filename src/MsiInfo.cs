@@ -418,7 +418,7 @@ namespace Obrotro.MSILogAnalyzer
         internal static string actionstart = "";
         internal static string msiservertoken = "";
         internal static string msipackageextractedtoken = "";
-        internal static string msipackagetrerievedtoken = "";
+        internal static string msipackageretrievedtoken = "";
         internal static string msicustomactionscheduletoken = "";
         internal static string msitargettoken = "";
         internal static string msiactiontypetoken = "";
@@ -428,7 +428,7 @@ namespace Obrotro.MSILogAnalyzer
         internal static string msiactionstartnametoken = "";
         internal static string msiinvokingremotecustomactiontoken = "";
         internal static string msientrypointtoken = "";
-        internal static string msiexeecutingoptoken = "";
+        internal static string msiexecutingoptoken = "";
         internal static string msinotetoken = "";
         internal static string msinote2token = "";
         internal static string msierrortoken = "";

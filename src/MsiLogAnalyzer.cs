@@ -275,7 +275,7 @@ namespace Obrotro.MSILogAnalyzer
                 LocalTokens.actionstart = ResourceMgr.GetString("MSIActionstart_text", MsiLogCulture);
                 LocalTokens.msiservertoken = ResourceMgr.GetString("MSIServer_text", MsiLogCulture);
                 LocalTokens.msipackageextractedtoken = ResourceMgr.GetString("MSIPackageExtracted_text", MsiLogCulture);
-                LocalTokens.msipackagetrerievedtoken = ResourceMgr.GetString("MSIPackageRetrieved_text", MsiLogCulture);
+                LocalTokens.msipackageretrievedtoken = ResourceMgr.GetString("MSIPackageRetrieved_text", MsiLogCulture);
                 LocalTokens.msicustomactionscheduletoken = ResourceMgr.GetString("MSICustomActionSchedule_text", MsiLogCulture);
                 LocalTokens.msitargettoken = ResourceMgr.GetString("MSITarget_text", MsiLogCulture);
                 LocalTokens.msiactiontypetoken = ResourceMgr.GetString("MSIActionType_text", MsiLogCulture);
@@ -285,7 +285,7 @@ namespace Obrotro.MSILogAnalyzer
                 LocalTokens.msiactionstartnametoken = ResourceMgr.GetString("MSIActionStartName_text", MsiLogCulture);
                 LocalTokens.msiinvokingremotecustomactiontoken = ResourceMgr.GetString("MSIInvokingremotecustomaction_text", MsiLogCulture);
                 LocalTokens.msientrypointtoken = ResourceMgr.GetString("MSIEntrypoint_text", MsiLogCulture);
-                LocalTokens.msiexeecutingoptoken = ResourceMgr.GetString("MSIExecutingop_text", MsiLogCulture);
+                LocalTokens.msiexecutingoptoken = ResourceMgr.GetString("MSIExecutingop_text", MsiLogCulture);
                 LocalTokens.msinotetoken = ResourceMgr.GetString("MSINote_text", MsiLogCulture);
                 LocalTokens.msinote2token = ResourceMgr.GetString("MSINote2_text", MsiLogCulture);
                 LocalTokens.msierrortoken = ResourceMgr.GetString("MSIError_text", MsiLogCulture);
@@ -441,7 +441,7 @@ namespace Obrotro.MSILogAnalyzer
                 Log.Init(Assembly.GetExecutingAssembly().GetName().Name);
 
                 string line;
-                bool isMainethreadReturned = false;
+                bool isMainThreadReturned = false;
                 bool isErrorinUnknownMsg = false;
                 bool isMsiactionstarted = false;
                 // Holds the name of the action currently thought to be failing. Many branches
@@ -503,21 +503,21 @@ namespace Obrotro.MSILogAnalyzer
                 // LoadResources just set when the log text shows a different language.
                 UpdateResources(fullContent);
                 //find out Failing Action, Operation Category and Operation Specific Data
-                var fileStream = new StringReader(fullContent);
+                var logReader = new StringReader(fullContent);
                 bool UnfinishedCustomActionSchedule = false;
                 var tmpUnknownMsgs = new List<string>();
                 var tmpMsisMsgs = new List<string>();
 
                 // Stops at end of file or once the return-value-3 line is seen. The rest of the
                 // file is handled by the tail loop further down.
-                while ((line = fileStream.ReadLine()) != null && !isMainethreadReturned)
+                while ((line = logReader.ReadLine()) != null && !isMainThreadReturned)
                 {
                     #region Read Line Set Install Type of the Msi Installation/Removal
                     // The install type is read from the server command line only for these two
                     // trigger sources. Any command line containing REMOVE is treated as removal,
                     // and everything else as install; this overrides the installationMode-based
                     // value.
-                    if ((int)triggerSource == (int)TriggerSource.LogTool || triggerSource == TriggerSource.SmartCheck)
+                    if (triggerSource == TriggerSource.LogTool || triggerSource == TriggerSource.SmartCheck)
                     {
                         if (line.Contains(LocalTokens.msiservertoken) && line.Contains("Command Line:"))
                         {
@@ -564,9 +564,9 @@ namespace Obrotro.MSILogAnalyzer
                         {
                             MsiInfoInstance.ProductMsi = Util.FindToken(line, LocalTokens.msipackageextractedtoken + ": '", "'");
                         }
-                        else if (line.Contains(": " + LocalTokens.msipackagetrerievedtoken + ": "))
+                        else if (line.Contains(": " + LocalTokens.msipackageretrievedtoken + ": "))
                         {
-                            MsiInfoInstance.ProductMsi = Util.FindToken(line, ": " + LocalTokens.msipackagetrerievedtoken + ": '", "'");
+                            MsiInfoInstance.ProductMsi = Util.FindToken(line, ": " + LocalTokens.msipackageretrievedtoken + ": '", "'");
                         }
                     }
                     #endregion
@@ -774,7 +774,7 @@ namespace Obrotro.MSILogAnalyzer
                             MsiErrorInfoInstance.MsisMessages.Clear();
                             MsiErrorInfoInstance.ErrorCode = "";
                         }
-                        else if (!isMsiactionstarted && !isErrorinUnknownMsg && line.Contains(LocalTokens.msiservertoken) && line.Contains(": " + LocalTokens.msiexeecutingoptoken + ": ")
+                        else if (!isMsiactionstarted && !isErrorinUnknownMsg && line.Contains(LocalTokens.msiservertoken) && line.Contains(": " + LocalTokens.msiexecutingoptoken + ": ")
                             && !line.Contains("Header(") && !line.Contains("DialogInfo(") && !line.Contains("RollbackInfo(") && !line.Contains("End("))
                         {
                             if (line.Contains("CustomActionSchedule(") && line.Contains(action1603) && line.Contains("Target="))
@@ -783,14 +783,14 @@ namespace Obrotro.MSILogAnalyzer
                             }
                             else
                             {
-                                MsiErrorInfoInstance.Operation = Util.FindToken(line, LocalTokens.msiexeecutingoptoken + ": ", "(");
+                                MsiErrorInfoInstance.Operation = Util.FindToken(line, LocalTokens.msiexecutingoptoken + ": ", "(");
                             }
 
                             string timeStampToken = Util.FindToken(line, ") [", "]:");
                             MsiErrorInfoInstance.ActionStartTime = DateTime.Parse(timeStampToken.Substring(0, timeStampToken.LastIndexOf(":", StringComparison.CurrentCulture)), CultureInfo.CurrentCulture);
                             MsiErrorInfoInstance.ErrorCode = "";
                         }
-                        else if (!isErrorinUnknownMsg && !isMainethreadReturned && line.Contains(LocalTokens.msinotetoken) && !line.Contains(LocalTokens.msinotetoken + " 2265") && !line.Contains(LocalTokens.msinotetoken + " 2205") && !line.Contains(LocalTokens.msinotetoken + " 2228") && !line.Contains(LocalTokens.msiinstallerrollbacktoken) && !line.Contains(LocalTokens.msiselectactiontoken))
+                        else if (!isErrorinUnknownMsg && !isMainThreadReturned && line.Contains(LocalTokens.msinotetoken) && !line.Contains(LocalTokens.msinotetoken + " 2265") && !line.Contains(LocalTokens.msinotetoken + " 2205") && !line.Contains(LocalTokens.msinotetoken + " 2228") && !line.Contains(LocalTokens.msiinstallerrollbacktoken) && !line.Contains(LocalTokens.msiselectactiontoken))
                         {
                             MsiErrorInfoInstance.ErrorCode = Util.FindToken(line, LocalTokens.msinotetoken + " ", " ");
                             MsiErrorInfoInstance.UnknownMessages.Clear();
@@ -887,7 +887,7 @@ namespace Obrotro.MSILogAnalyzer
                             // next line is read for a debug error code.
                             if (line.Contains(LocalTokens.returnValue + " 3" + LocalTokens.stoptokennospace) || line.Contains(LocalTokens.returnValue + "\u00A0" + ": 3" + LocalTokens.stoptokennospace) || line.Contains(LocalTokens.returnValue + ": 3" + LocalTokens.stoptokennospace))
                             {
-                                isMainethreadReturned = true;
+                                isMainThreadReturned = true;
                                 if (string.IsNullOrEmpty(action1603))
                                 {
                                     action1603 = Util.FindToken(line, ": ", ". ");
@@ -898,7 +898,7 @@ namespace Obrotro.MSILogAnalyzer
                                 {
                                     // This reads one line ahead. If that line does not match, it
                                     // is still the current line when the tail loop below starts.
-                                    line = fileStream.ReadLine();
+                                    line = logReader.ReadLine();
                                     if (line != null && line.Contains(LocalTokens.msidebugerrortoken + " ") && line.Contains(LocalTokens.msiexecutingactiontoken + " "))
                                     {
                                         MsiErrorInfoInstance.ErrorCode = Util.FindToken(line.ToUpper(CultureInfo.CurrentCulture), ": " + LocalTokens.msierrortoken + " ", ": ");
@@ -950,7 +950,7 @@ namespace Obrotro.MSILogAnalyzer
                         // on the wrong day.
                         MsiInfoInstance.MsiEndTime = new DateTime(MsiInfoInstance.MsiStartTime.Year, MsiInfoInstance.MsiStartTime.Month, MsiInfoInstance.MsiStartTime.Day, time.Hour, time.Minute, time.Second, DateTimeKind.Utc);
                     }
-                    line = fileStream.ReadLine();
+                    line = logReader.ReadLine();
                 }
                 #endregion
                 #endregion
@@ -971,7 +971,7 @@ namespace Obrotro.MSILogAnalyzer
 
                 // A failure marker was found, so the code is refined from the unknown messages and
                 // then the affected object is identified.
-                if (isMainethreadReturned)
+                if (isMainThreadReturned)
                 {
                     string skip1603BlockFilterString = "Unknown";
                     bool skipUnknownMsgFilter = false;
@@ -1128,8 +1128,8 @@ namespace Obrotro.MSILogAnalyzer
                     MsiErrorInfoInstance.ErrorCode = "0";
                     Console.WriteLine("No Errors Detected");
                 }
-                if (fileStream != null)
-                    fileStream.Close();
+                if (logReader != null)
+                    logReader.Close();
                 #endregion
 
                 #region Check Known Issue DB for Errors
@@ -1244,16 +1244,16 @@ namespace Obrotro.MSILogAnalyzer
                             if (regmatches.Count >= 1)
                             {
                                 //Update Action Object Specific Details
-                                string tmpotr = regmatches[0].Value;
-                                int lastIndex = tmpotr.LastIndexOf(@"\", StringComparison.CurrentCulture);
-                                int stopIndex = tmpotr.IndexOf(" ", lastIndex, StringComparison.CurrentCulture);
+                                string matchedPath = regmatches[0].Value;
+                                int lastIndex = matchedPath.LastIndexOf(@"\", StringComparison.CurrentCulture);
+                                int stopIndex = matchedPath.IndexOf(" ", lastIndex, StringComparison.CurrentCulture);
                                 if (stopIndex > 0)
                                 {
-                                    ActionObjectInfoInstance = tmpotr.Substring(0, stopIndex);
+                                    ActionObjectInfoInstance = matchedPath.Substring(0, stopIndex);
                                 }
                                 else
                                 {
-                                    ActionObjectInfoInstance = tmpotr;
+                                    ActionObjectInfoInstance = matchedPath;
                                 }
 
                                 regStr = "([0-9]){1,}(.)([0-9]){1,}(.)([0-9]){1,}(.)([0-9]){1,}";
@@ -1277,10 +1277,10 @@ namespace Obrotro.MSILogAnalyzer
                             if (regmatches.Count >= 1)
                             {
                                 ObjectCategoryInstance = ObjectCategory.File;
-                                string tmpotr = regmatches[0].Value;
-                                int lastIndex = tmpotr.LastIndexOf(@"\", StringComparison.CurrentCulture);
-                                int stopIndex = tmpotr.IndexOf(" ", lastIndex, StringComparison.CurrentCulture);
-                                ActionObjectInfoInstance = stopIndex > 0 ? tmpotr.Substring(0, stopIndex) : tmpotr;
+                                string matchedPath = regmatches[0].Value;
+                                int lastIndex = matchedPath.LastIndexOf(@"\", StringComparison.CurrentCulture);
+                                int stopIndex = matchedPath.IndexOf(" ", lastIndex, StringComparison.CurrentCulture);
+                                ActionObjectInfoInstance = stopIndex > 0 ? matchedPath.Substring(0, stopIndex) : matchedPath;
                                 return;
                             }
                             string windowsPath = "";
@@ -1338,14 +1338,13 @@ namespace Obrotro.MSILogAnalyzer
         /// <param name="input">ConcatenatedOutput</param>
         public static void GenerateAnalysisOutput(string input)
         {
-            string msg = input;
             //Create Reports Folder
             if (!Directory.Exists(Path.Combine(".", "Reports")))
             {
                 Directory.CreateDirectory(Path.Combine(".", "Reports"));
             }
             //Write O/p to file
-            File.WriteAllText(Path.Combine(".", "Reports", "MsiLogAnalyerCheckOutput_") + DateTime.Now.ToString("HHmmss", CultureInfo.InvariantCulture) + ".json", msg.ToString());
+            File.WriteAllText(Path.Combine(".", "Reports", "MsiLogAnalyerCheckOutput_") + DateTime.Now.ToString("HHmmss", CultureInfo.InvariantCulture) + ".json", input);
         }
     }
 }
