@@ -16,13 +16,13 @@ namespace Obrotro.MSILogAnalyzer
         #region class methods
         public static void PrintInfo(string InitialCaption, string CaptionText, ConsoleColor foreground, ConsoleColor background)
         {
-            ConsoleColor temp_back = Console.BackgroundColor;
-            ConsoleColor temp_forg = Console.ForegroundColor;
+            ConsoleColor savedBackground = Console.BackgroundColor;
+            ConsoleColor savedForeground = Console.ForegroundColor;
             Console.BackgroundColor = background;
             Console.ForegroundColor = foreground;
             Console.WriteLine(InitialCaption + CaptionText);
-            Console.BackgroundColor = temp_back;
-            Console.ForegroundColor = temp_forg;
+            Console.BackgroundColor = savedBackground;
+            Console.ForegroundColor = savedForeground;
         }
 
         public static string GetAssemblyVersion(Assembly assembly)
@@ -69,7 +69,7 @@ namespace Obrotro.MSILogAnalyzer
             MatchCollection matchCollection = Regex.Matches(input,@"0[xX][0-9a-fA-F]{1,8}|(?<= )\d{1,8}(?!x)");   
             foreach (Match match in matchCollection)
             {
-               return (match).Value;
+               return match.Value;
             }
             return "Unknown";
         }   
@@ -128,7 +128,6 @@ namespace Obrotro.MSILogAnalyzer
             // Names with neither .MSI nor .EXE make LastIndexOf return -1, and Substring then
             // throws.
             MSIName = MSIName.ToUpperInvariant();
-            ConfigurationManagerHelper config_helper = new ConfigurationManagerHelper();
             string MSINameNoExtension;
             if (MSIName.ToUpperInvariant().Contains(".MSI"))
                 MSINameNoExtension = MSIName.Substring(0, MSIName.ToUpperInvariant().LastIndexOf(".MSI",StringComparison.OrdinalIgnoreCase));
@@ -339,14 +338,12 @@ namespace Obrotro.MSILogAnalyzer
             if (eInfo.ErrorCode != "0")
             {
                 PrintInfo(Resources.Resources.IssueDetails_text, "", ConsoleColor.Red, ConsoleColor.Yellow);
-                foreach(var TroubleshootingInfo in eInfo.MsisMessages)
+                foreach(var info in eInfo.MsisMessages)
                 {
-                    string info = TroubleshootingInfo;
                     PrintInfo(info, "", ConsoleColor.Red, ConsoleColor.Black);
                 }
-                foreach (var TroubleshootingInfo in eInfo.UnknownMessages)
+                foreach (var info in eInfo.UnknownMessages)
                 {
-                    string info = TroubleshootingInfo;
                     PrintInfo(info, "", ConsoleColor.Red, ConsoleColor.Black);
                 }
                 PrintInfo(Resources.Resources.FailureErrorCode_text, " " + eInfo.ErrorCode, ConsoleColor.Red, ConsoleColor.Yellow);
@@ -386,15 +383,13 @@ namespace Obrotro.MSILogAnalyzer
             {
                 PrintBytes(mFile, Resources.Resources.IssueDetails_text ?? "");
                 
-                foreach (var TroubleshootingInfo in eInfo.MsisMessages)
+                foreach (var info in eInfo.MsisMessages)
                 {
-                    string info = TroubleshootingInfo;
                     PrintBytes(mFile, info ?? "");
                 }
 
-                foreach (var TroubleshootingInfo in eInfo.UnknownMessages)
+                foreach (var info in eInfo.UnknownMessages)
                 {
-                    string info = TroubleshootingInfo;
                     PrintBytes(mFile, info ?? "");
                 }
                 PrintBytes(mFile, Resources.Resources.FailureErrorCode_text + " " + eInfo.ErrorCode);
@@ -483,17 +478,17 @@ namespace Obrotro.MSILogAnalyzer
             string MIlogFileName = Path.Combine(MILogDirectory, "XenDesktop Installation.log");
             MSILogFile = "";
             PrintInfo("Processing file " + MIlogFileName + " ...", "", ConsoleColor.Green, ConsoleColor.Black);
-            List<string> retsult = new List<string>();
+            List<string> linesSeen = new List<string>();
             bool FoundErrorInstalling = false;
             bool foundMetaInstallerError = false;
             bool installFailure = false;
                         
             // The log is walked from the last line backwards, so every "first match" below means
-            // the entry nearest the end of the file; retsult collects the lines seen, newest
+            // the entry nearest the end of the file; linesSeen collects the lines seen, newest
             // first, until one of the breaks fires.
             foreach (var line in File.ReadLines(MIlogFileName).Reverse())
             {
-                retsult.Add(line);   
+                linesSeen.Add(line);   
                 // Once an $ERR$ line has been seen, the next PROC line further up marks the start
                 // of the failing step, so the scan stops there and that PROC line is the last one
                 // kept for printing.
@@ -594,8 +589,8 @@ namespace Obrotro.MSILogAnalyzer
             }
             // The lines were gathered newest first; reversing them prints the failing section in
             // its original order.
-            retsult.Reverse();
-            foreach(var info in retsult)
+            linesSeen.Reverse();
+            foreach(var info in linesSeen)
             {
                 PrintInfo(info, "", ConsoleColor.Red, ConsoleColor.Black);
             }
