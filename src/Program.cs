@@ -31,9 +31,7 @@ namespace Obrotro.MSILogAnalyzer
             try
             {
                 MsiInfo msiInfoObj = new MsiInfo();
-                TroubleshootInfo troubleshootInfoObj = new TroubleshootInfo();
                 MsiErrorInfo msiErrorInfoObj = new MsiErrorInfo();
-                ConfigurationManagerHelper cmHelper = new ConfigurationManagerHelper();
 
                 CommandLineHandler.DisplayHeader();
                 MsiLogAnalyzer.LoadResources();

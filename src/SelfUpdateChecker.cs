@@ -78,7 +78,7 @@ namespace Obrotro.MSILogAnalyzer
                         var rootElem = XElement.Load(xmlChecker);
 
                         // fix version string
-                        var latestVersionStr = CtxVersion.ParseVersionString(rootElem.Element("version").Value);
+                        var latestVersionStr = CtxVersion.ParseVersionString(rootElem.Element(LibConstants.VersionCheckXml.VersionElement).Value);
 
                         // Both versions must parse. A bad current version string throws here after
                         // the download has already succeeded.
@@ -92,7 +92,7 @@ namespace Obrotro.MSILogAnalyzer
                       
                             // The update URL is only read and checked when a newer version exists,
                             // and a non-https URL throws.
-                            UpdateUrl = CommonUtils.ParseUrlString(rootElem.Element("updateUrl").Value);
+                            UpdateUrl = CommonUtils.ParseUrlString(rootElem.Element(LibConstants.VersionCheckXml.UpdateUrlElement).Value);
                         }
                     }
                 }

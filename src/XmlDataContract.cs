@@ -139,12 +139,12 @@ namespace Obrotro.MSILogAnalyzer
             };
 
             // The below may be NULL
-            DateTime indicatorUTCTime = System.Convert.ToDateTime(MsiLogAnalyzer.MsiInfoInstance.MsiStartTime); // bad wording -- it is time, not time stamp
+            DateTime indicatorUTCTime = MsiLogAnalyzer.MsiInfoInstance.MsiStartTime; // bad wording -- it is time, not time stamp
             indicatorUTCTime = indicatorUTCTime.ToUniversalTime();
             dataBundle.MsiStartTime = indicatorUTCTime.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
             // !!! IMPORTANT !!! You may only use the leading 27 chars of "o": 2017-02-12T23:50:19.5375000
 
-            indicatorUTCTime = System.Convert.ToDateTime(MsiLogAnalyzer.MsiInfoInstance.MsiEndTime); // bad wording -- it is time, not time stamp
+            indicatorUTCTime = MsiLogAnalyzer.MsiInfoInstance.MsiEndTime; // bad wording -- it is time, not time stamp
             indicatorUTCTime = indicatorUTCTime.ToUniversalTime();
             dataBundle.MsiEndTime = indicatorUTCTime.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
 
