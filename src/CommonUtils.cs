@@ -86,11 +86,9 @@ namespace Obrotro.MSILogAnalyzer
             byte[] buffer = new byte[chunkSize];
 
             int bytesRead;
-            long totalBytes = 0;
             while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
             {
                 outputStream.Write(buffer, 0, bytesRead);
-                totalBytes += bytesRead;
             }
         }
 

@@ -217,15 +217,15 @@ namespace Obrotro.MSILogAnalyzer
             }
             var datePart = tempDateTime.Substring(0, tempDateTime.IndexOf(' '));
 
-            var temp1 = tempDateTime.IndexOf(':');
+            var firstColon = tempDateTime.IndexOf(':');
             // From "5/7/2020  14:03:09", datePart is "5/7/2020", hours 14, minutes 3 and seconds
             // 9.
-            var hours = int.Parse(tempDateTime.Substring(datePart.Length + 2, temp1 - datePart.Length - 2), CultureInfo.InvariantCulture);
-            var minutes = int.Parse(tempDateTime.Substring(temp1 + 1, tempDateTime.IndexOf(':', temp1 + 1) - temp1 - 1), CultureInfo.InvariantCulture);
+            var hours = int.Parse(tempDateTime.Substring(datePart.Length + 2, firstColon - datePart.Length - 2), CultureInfo.InvariantCulture);
+            var minutes = int.Parse(tempDateTime.Substring(firstColon + 1, tempDateTime.IndexOf(':', firstColon + 1) - firstColon - 1), CultureInfo.InvariantCulture);
             var seconds = int.Parse(tempDateTime.Substring(tempDateTime.LastIndexOf(':') + 1), CultureInfo.InvariantCulture);
             // The day-first and month-first formats overlap, so with exact parsing the first
             // format that fits wins. "03/04/2020" reads as March 4 even in a day-first log.
-            var date_formats = new[]
+            var dateFormats = new[]
             {
             //mdy
             "MM/dd/yyyy" , "MM/d/yyyy", "M/dd/yyyy","M/dd/yyyy","M/d/yyyy",
@@ -258,7 +258,7 @@ namespace Obrotro.MSILogAnalyzer
 
             };
             // The time is added separately because the format list covers only the date part.
-            if (DateTime.TryParseExact(datePart, date_formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out temp))
+            if (DateTime.TryParseExact(datePart, dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out temp))
             {
                 temp = temp.AddHours(hours);
                 temp = temp.AddMinutes(minutes);
@@ -359,13 +359,13 @@ namespace Obrotro.MSILogAnalyzer
 
         public int GetMainReturnCode(string input)
         {
-            var tempcCode = "MainEngineThread is returning ";
-            var position = input.IndexOf(tempcCode, StringComparison.CurrentCulture);
+            var returningMarker = "MainEngineThread is returning ";
+            var position = input.IndexOf(returningMarker, StringComparison.CurrentCulture);
             // With position > 0, a match at index 0 counts as not found. A missing marker gives
             // "-1", and a non-numeric extracted code makes int.Parse throw.
             if (position > 0)
             {
-                MainEngineReturnCode = Util.FindExitCode(input.Substring(position + tempcCode.Length));
+                MainEngineReturnCode = Util.FindExitCode(input.Substring(position + returningMarker.Length));
             }
             else
             {
