@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -141,11 +140,11 @@ namespace Obrotro.MSILogAnalyzer
         /// </summary>
         public List<string> AnalyzeSetupApi(string driverInput, string actionStartTime)
         {
-            List<List<string>> failedInforesult = FindFailingSectionMessages(driverInput, actionStartTime);
-            if (failedInforesult != null && failedInforesult.Count > 0)
+            List<List<string>> failingSections = FindFailingSectionMessages(driverInput, actionStartTime);
+            if (failingSections != null && failingSections.Count > 0)
             {
                 List<string> processedResult = new List<string> { };
-                foreach (List<string> failure in failedInforesult)
+                foreach (List<string> failure in failingSections)
                 {
                     processedResult.AddRange(ProcessFailingSectionMessages(failure));
                 }
@@ -162,7 +161,7 @@ namespace Obrotro.MSILogAnalyzer
             List<string> resultStr = new List<string> { };
             failedMessages.Reverse();
             string blockName = "";
-            Stack lifoStack = new Stack();
+            Stack<string> lifoStack = new Stack<string>();
             Dictionary<string, SetupApiBlock> blocksList = new Dictionary<string, SetupApiBlock>();
             string curBlockName = "";
             foreach (string line in failedMessages)
@@ -213,7 +212,7 @@ namespace Obrotro.MSILogAnalyzer
                 else 
                 {
                     // Lines are attributed only to the innermost open block, the top of the stack.
-                    if (lifoStack.Count > 0) { curBlockName = (string)lifoStack.Peek(); }
+                    if (lifoStack.Count > 0) { curBlockName = lifoStack.Peek(); }
                     if (!String.IsNullOrEmpty(blockName) && blockName.Equals(curBlockName))
                     {                     
                         blocksList[curBlockName].blockMessages.Add(line);
@@ -226,10 +225,10 @@ namespace Obrotro.MSILogAnalyzer
                     // end of the block. Remove successful block from the list
                     if (!string.IsNullOrEmpty(blockName) && line.Contains(blockName) && line.Contains("{") && line.Contains("}") && !line.ToUpperInvariant().Contains("EXIT"))
                     {
-                        blockName = (string)lifoStack.Pop();
+                        blockName = lifoStack.Pop();
                         // The exit code is read as hex; blocks that exited with zero are dropped.
                         if (Convert.ToInt32(blocksList[blockName].exitCode, 16) == 0) { blocksList.Remove(blockName); }
-                        if (lifoStack.Count > 0) { blockName = (string)lifoStack.Peek(); } else { blockName = ""; }
+                        if (lifoStack.Count > 0) { blockName = lifoStack.Peek(); } else { blockName = ""; }
                     }
                 }
             }
