@@ -1,6 +1,5 @@
 using System.IO;
 using System.Reflection;
-using Obrotro.MSILogAnalyzer;
 
 namespace Obrotro.MSILogAnalyzer
 {
